@@ -154,6 +154,11 @@ namespace PrioritizeTypeDependency
             VisitChildren(conditionalExpression);
         }
 
+        public void VisitDeclarationExpression(DeclarationExpression declarationExpression)
+        {
+            PrintUnimplementedVisit(declarationExpression);
+        }
+
         public void VisitDefaultValueExpression(DefaultValueExpression defaultValueExpression)
         {
             VisitChildren(defaultValueExpression);
@@ -231,6 +236,16 @@ namespace PrioritizeTypeDependency
             VisitChildren(parenthesizedExpression);
         }
 
+        public void VisitParenthesizedVariableDesignation(ParenthesizedVariableDesignation parenthesizedVariableDesignation)
+        {
+            PrintUnimplementedVisit(parenthesizedVariableDesignation);
+        }
+
+        public void VisitRecursivePatternExpression(RecursivePatternExpression recursivePatternExpression)
+        {
+            PrintUnimplementedVisit(recursivePatternExpression);
+        }
+
         public void VisitPointerReferenceExpression(PointerReferenceExpression pointerReferenceExpression)
         {
             PrintUnimplementedVisit(pointerReferenceExpression);
@@ -248,6 +263,21 @@ namespace PrioritizeTypeDependency
         public void VisitStackAllocExpression(StackAllocExpression stackAllocExpression)
         {
             PrintUnimplementedVisit(stackAllocExpression);
+        }
+
+        public void VisitSingleVariableDesignation(SingleVariableDesignation singleVariableDesignation)
+        {
+            PrintUnimplementedVisit(singleVariableDesignation);
+        }
+
+        public void VisitSwitchExpression(SwitchExpression switchExpression)
+        {
+            PrintUnimplementedVisit(switchExpression);
+        }
+
+        public void VisitSwitchExpressionSection(SwitchExpressionSection switchExpressionSection)
+        {
+            PrintUnimplementedVisit(switchExpressionSection);
         }
 
         public void VisitThisReferenceExpression(ThisReferenceExpression thisReferenceExpression)
@@ -293,6 +323,11 @@ namespace PrioritizeTypeDependency
         public void VisitUndocumentedExpression(ICSharpCode.Decompiler.CSharp.Syntax.UndocumentedExpression undocumentedExpression)
         {
             PrintUnimplementedVisit(undocumentedExpression);
+        }
+
+        public void VisitWithInitializerExpression(WithInitializerExpression withInitializerExpression)
+        {
+            PrintUnimplementedVisit(withInitializerExpression);
         }
         #endregion
 
@@ -379,6 +414,11 @@ namespace PrioritizeTypeDependency
             // Removes by value, so an outer scope's type parameter with the same name is removed
             // as well.
             _currentParameterTypes.RemoveAll(item => typeParametersNames.Contains(item));
+        }
+
+        public void VisitExtensionDeclaration(ExtensionDeclaration extensionDeclaration)
+        {
+            PrintUnimplementedVisit(extensionDeclaration);
         }
 
         public void VisitNamespaceDeclaration(NamespaceDeclaration namespaceDeclaration)
@@ -846,6 +886,16 @@ namespace PrioritizeTypeDependency
             return output;
         }
 
+        public void VisitFunctionPointerType(FunctionPointerAstType functionPointerType)
+        {
+            PrintUnimplementedVisit(functionPointerType);
+        }
+
+        public void VisitInvocationType(InvocationAstType invocationType)
+        {
+            PrintUnimplementedVisit(invocationType);
+        }
+
         public void VisitTupleType(TupleAstType tupleType)
         {
             VisitChildren(tupleType);
@@ -883,21 +933,6 @@ namespace PrioritizeTypeDependency
 
         public void VisitComment(Comment comment)
         {
-        }
-
-        public void VisitNewLine(NewLineNode newLineNode)
-        {
-            PrintUnimplementedVisit(newLineNode);
-        }
-
-        public void VisitWhitespace(WhitespaceNode whitespaceNode)
-        {
-            PrintUnimplementedVisit(whitespaceNode);
-        }
-
-        public void VisitText(TextNode textNode)
-        {
-            PrintUnimplementedVisit(textNode);
         }
 
         public void VisitPreProcessorDirective(PreProcessorDirective preProcessorDirective)

@@ -1,5 +1,6 @@
 namespace PrioritizeTypeDependency
 {
+    using DepTypeIdentifier;
     using ICSharpCode.Decompiler;
     using ICSharpCode.Decompiler.CSharp;
     using ICSharpCode.Decompiler.CSharp.Syntax;
@@ -350,7 +351,7 @@ namespace PrioritizeTypeDependency
         /// <returns>Decompiled syntax tree.</returns>
         private static SyntaxTree TryDecompile(CSharpDecompiler decompiler, IEnumerable<TypeFqn> typesToAnalyze)
         {
-            var typesToAnalyzeDllToken = typesToAnalyze.Select(type => new FullTypeName(type.FullTypeName));
+            var typesToAnalyzeDllToken = typesToAnalyze.Select(type => (System.Reflection.Metadata.TypeDefinitionHandle)decompiler.TypeSystem.MainModule.GetTypeDefinition(new FullTypeName(type.FullTypeName)).MetadataToken);
 
             return decompiler.DecompileTypes(typesToAnalyzeDllToken);
         }

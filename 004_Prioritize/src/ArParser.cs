@@ -152,8 +152,6 @@ namespace Prioritize
                     UsingDeclarations = false,
                     AnonymousMethods = true,
                     ObjectOrCollectionInitializers = false,
-                    DecompileAccessors = false,
-                    DecompileOperators = false,
                     ExpressionTrees = true
                 };
             }

@@ -273,6 +273,12 @@ namespace Prioritize
             return Null.Instance;
         }
 
+        public Null VisitDeclarationExpression(DeclarationExpression declarationExpression, VisitData data)
+        {
+            PrintUnimplementedVisit(declarationExpression);
+            return VisitChildren(declarationExpression, data);
+        }
+
         public Null VisitDefaultValueExpression(DefaultValueExpression defaultValueExpression, VisitData data)
         {
             // "default(T)" is modelled as the same null literal that "null" produces, whatever
@@ -547,6 +553,18 @@ namespace Prioritize
             return VisitChildren(parenthesizedExpression, data);
         }
 
+        public Null VisitParenthesizedVariableDesignation(ParenthesizedVariableDesignation parenthesizedVariableDesignation, VisitData data)
+        {
+            PrintUnimplementedVisit(parenthesizedVariableDesignation);
+            return VisitChildren(parenthesizedVariableDesignation, data);
+        }
+
+        public Null VisitRecursivePatternExpression(RecursivePatternExpression recursivePatternExpression, VisitData data)
+        {
+            PrintUnimplementedVisit(recursivePatternExpression);
+            return VisitChildren(recursivePatternExpression, data);
+        }
+
         public Null VisitPointerReferenceExpression(PointerReferenceExpression pointerReferenceExpression,
             VisitData data)
         {
@@ -583,6 +601,24 @@ namespace Prioritize
         {
             PrintUnimplementedVisit(stackAllocExpression);
             return VisitChildren(stackAllocExpression, data);
+        }
+
+        public Null VisitSingleVariableDesignation(SingleVariableDesignation singleVariableDesignation, VisitData data)
+        {
+            PrintUnimplementedVisit(singleVariableDesignation);
+            return VisitChildren(singleVariableDesignation, data);
+        }
+
+        public Null VisitSwitchExpression(SwitchExpression switchExpression, VisitData data)
+        {
+            PrintUnimplementedVisit(switchExpression);
+            return VisitChildren(switchExpression, data);
+        }
+
+        public Null VisitSwitchExpressionSection(SwitchExpressionSection switchExpressionSection, VisitData data)
+        {
+            PrintUnimplementedVisit(switchExpressionSection);
+            return VisitChildren(switchExpressionSection, data);
         }
 
         public Null VisitThisReferenceExpression(ThisReferenceExpression thisReferenceExpression, VisitData data)
@@ -654,6 +690,12 @@ namespace Prioritize
         {
             PrintUnimplementedVisit(undocumentedExpression);
             return VisitChildren(undocumentedExpression, data);
+        }
+
+        public Null VisitWithInitializerExpression(WithInitializerExpression withInitializerExpression, VisitData data)
+        {
+            PrintUnimplementedVisit(withInitializerExpression);
+            return VisitChildren(withInitializerExpression, data);
         }
 
         public Null VisitQueryExpression(QueryExpression queryExpression, VisitData data)
@@ -731,6 +773,12 @@ namespace Prioritize
         {
             PrintUnimplementedVisit(delegateDeclaration);
             return VisitChildren(delegateDeclaration, data);
+        }
+
+        public Null VisitExtensionDeclaration(ExtensionDeclaration extensionDeclaration, VisitData data)
+        {
+            PrintUnimplementedVisit(extensionDeclaration);
+            return VisitChildren(extensionDeclaration, data);
         }
 
         public Null VisitNamespaceDeclaration(NamespaceDeclaration namespaceDeclaration, VisitData data)
@@ -1018,7 +1066,7 @@ namespace Prioritize
 
             // The loop variable is declared only once, even when several collection results each
             // assign to it.
-            ArIdentifier varOfLoop = new ArIdentifier(foreachStatement.VariableName);
+            ArIdentifier varOfLoop = new ArIdentifier(((SingleVariableDesignation)foreachStatement.VariableDesignation).Identifier);
             data.VariableDeclarations.Add(varOfLoop);
 
             // The foreach loop is expanded once for each result of the collection expression: "it
@@ -1471,8 +1519,8 @@ namespace Prioritize
 
         private static bool IsOutParameter(ParameterDeclaration param)
         {
-            return param.ParameterModifier.Equals(ParameterModifier.Out) ||
-                   param.ParameterModifier.Equals(ParameterModifier.Ref);
+            return param.ParameterModifier.Equals(ICSharpCode.Decompiler.TypeSystem.ReferenceKind.Out) ||
+                   param.ParameterModifier.Equals(ICSharpCode.Decompiler.TypeSystem.ReferenceKind.Ref);
         }
 
         /// <summary>
@@ -1649,6 +1697,18 @@ namespace Prioritize
             return Null.Instance;
         }
 
+        public Null VisitFunctionPointerType(FunctionPointerAstType functionPointerType, VisitData data)
+        {
+            PrintUnimplementedVisit(functionPointerType);
+            return VisitChildren(functionPointerType, data);
+        }
+
+        public Null VisitInvocationType(InvocationAstType invocationType, VisitData data)
+        {
+            PrintUnimplementedVisit(invocationType);
+            return VisitChildren(invocationType, data);
+        }
+
         public Null VisitTupleType(TupleAstType tupleType, VisitData data)
         {
             PrintUnimplementedVisit(tupleType);
@@ -1681,24 +1741,6 @@ namespace Prioritize
         {
             PrintUnimplementedVisit(comment);
             return VisitChildren(comment, data);
-        }
-
-        public Null VisitNewLine(NewLineNode newLineNode, VisitData data)
-        {
-            PrintUnimplementedVisit(newLineNode);
-            return VisitChildren(newLineNode, data);
-        }
-
-        public Null VisitWhitespace(WhitespaceNode whitespaceNode, VisitData data)
-        {
-            PrintUnimplementedVisit(whitespaceNode);
-            return VisitChildren(whitespaceNode, data);
-        }
-
-        public Null VisitText(TextNode textNode, VisitData data)
-        {
-            PrintUnimplementedVisit(textNode);
-            return VisitChildren(textNode, data);
         }
 
         public Null VisitPreProcessorDirective(PreProcessorDirective preProcessorDirective, VisitData data)
