@@ -1,0 +1,37 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using DotnetBaseResolver;
+using DotnetCoreResolver;
+using Mono.Cecil;
+using Xunit;
+
+namespace Prioritize.Tests
+{
+    public class ResolverTests
+    {
+        [Fact]
+        public void Main_PrintsTheMonikerOfTheDll_OrItsMessageWithoutArgument()
+        {
+            Assert.Equal("netstandard2.0", Run.Printed(() => CoreResolver.Main(new[] { Run.Input("DotnetBaseResolver.dll") })).Trim());
+            Assert.Equal("Missing input dll file argument.", Run.Printed(() => CoreResolver.Main(new string[0])).Trim());
+        }
+
+        [Fact]
+        public void ResolveTargetFramework_GivesNullForADllWithoutTheAttribute()
+        {
+            var path = Path.Combine(Directory.CreateTempSubdirectory().FullName, "Bare.dll");
+            AssemblyDefinition.CreateAssembly(new AssemblyNameDefinition("Bare", new Version(1, 0)), "Bare", ModuleKind.Dll).Write(path);
+
+            Assert.Null(new BaseResolver(path).ResolveTargetFramework());
+        }
+
+        [Fact]
+        public void ResolveTargetFramework_ThrowsForAFrameworkMissingFromTheTable()
+        {
+            var net10 = new BaseResolver(typeof(ResolverTests).Assembly.Location);
+
+            Assert.Throws<KeyNotFoundException>(() => net10.ResolveTargetFramework());
+        }
+    }
+}

@@ -1,0 +1,62 @@
+using System.Collections.Generic;
+
+// Small classes compiled into the test assembly, as inputs for the decompiling tests.
+namespace Samples
+{
+    public class Marker
+    {
+    }
+
+    public delegate void Callback(Marker marker);
+
+    public class Box<T>
+    {
+        public T Value;
+        public List<Marker> Markers;
+    }
+
+    public class Outer
+    {
+        public class Inner
+        {
+        }
+    }
+
+    public class Loop
+    {
+        public void Run(IEnumerable<string> items)
+        {
+            foreach (var item in items)
+            {
+                Use(item);
+            }
+        }
+
+        private void Use(string item)
+        {
+        }
+    }
+
+    public class OutParameter
+    {
+        public void Fill(out Marker marker)
+        {
+            marker = new Marker();
+        }
+    }
+
+    public class Fields
+    {
+        private Marker _marker = new Marker();
+    }
+
+    public class Container
+    {
+        public int Function()
+        {
+            return Helper() + 1;
+
+            int Helper() => 41;
+        }
+    }
+}
