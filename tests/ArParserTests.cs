@@ -88,8 +88,19 @@ namespace Prioritize.Tests
             Assert.DoesNotContain(container.Declarations, declaration => declaration.Name == "Function.Helper");
         }
 
-        private static ArType Class(string type) =>
-            ((ArType)new ArParser(Tests, type: type).Parse()).Declarations.Single(declaration => declaration.Name == type);
+        [Fact]
+        public void NestedTypeOfTheDll_StaysAnIdentifierThoughImported()
+        {
+            var imports = Path.Combine(Directory.CreateTempSubdirectory().FullName, "imports.json");
+            File.WriteAllText(imports, JsonConvert.SerializeObject(new Dictionary<string, string> { { "Samples.Outer.Inner", Tests } }));
+
+            var make = Method(Class("Samples.Outer", imports), "Make");
+
+            Assert.Contains("tmp = Samples.Outer.Inner()", make.Cfg.Select(Text));
+        }
+
+        private static ArType Class(string type, string imports = null) =>
+            ((ArType)new ArParser(Tests, importJsonFile: imports, type: type).Parse()).Declarations.Single(declaration => declaration.Name == type);
 
         private static ArType Method(ArType type, string name) =>
             type.Declarations.Single(declaration => declaration.Name == name);

@@ -20,6 +20,11 @@ namespace Samples
         public class Inner
         {
         }
+
+        public Inner Make()
+        {
+            return new Inner();
+        }
     }
 
     public class Loop

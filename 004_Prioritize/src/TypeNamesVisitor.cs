@@ -21,9 +21,10 @@ namespace Prioritize
             var typeName = (string.IsNullOrEmpty(_currentNamespace) ? "" : _currentNamespace + ".") + typeDeclaration.Name;
             _typeNames.Add(typeName);
 
-            // Nested types keep only the namespace prefix, not the outer type name, so an inner
-            // class reads "Ns.Inner".
+            // Nested types take the outer type name as prefix, so an inner class reads
+            // "Ns.Outer.Inner", as ArVisitor names it.
             var previousNamespace = _currentNamespace;
+            _currentNamespace = typeName;
             VisitChildren(typeDeclaration);
 
             _currentNamespace = previousNamespace;
