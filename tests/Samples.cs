@@ -55,6 +55,11 @@ namespace Samples
         private Marker _marker = new Marker();
     }
 
+    public class UsesSr
+    {
+        public object Type = typeof(System.SR);
+    }
+
     public class Container
     {
         public int Function()
@@ -63,5 +68,13 @@ namespace Samples
 
             int Helper() => 41;
         }
+    }
+}
+
+namespace System
+{
+    // Named like a class that many runtime dlls declare too.
+    internal static class SR
+    {
     }
 }

@@ -31,6 +31,20 @@ namespace Prioritize.Tests
         }
 
         [Fact]
+        public void Run_PrefersTheDllOverSystemDllsDeclaringTheSameType()
+        {
+            var dir = Directory.CreateTempSubdirectory().FullName;
+            var map = Path.Combine(dir, "map.json");
+            File.WriteAllText(map, "{}");
+
+            new Analysis(Tests, map, dir).Run();
+
+            var dot = File.ReadAllText(Path.Combine(dir, "dots", "Prioritize.Tests.dll.dot"));
+            Assert.Contains("\"Samples.UsesSr\"\t->\"System.SR(Prioritize.Tests)\"", dot);
+            Assert.DoesNotContain("->\"System.SR(System.", dot);
+        }
+
+        [Fact]
         public void GetDeclaredTypes_NamesGenericsWithoutArityAndNestedTypesWithDots()
         {
             var types = DllUtils.GetDeclaredTypes(new Dictionary<string, string> { { "Tests", Tests } })["Tests"];

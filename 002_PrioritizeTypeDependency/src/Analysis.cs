@@ -224,7 +224,7 @@ namespace PrioritizeTypeDependency
             // Drops system dlls only when some non-system dll also declares the type; if every
             // candidate is a system dll, the list is returned unchanged so the edge is not lost.
             var beforeSystemName = usedTypeDlls
-                .Where(dllName => !_systemAssemblies.Contains(dllName))
+                .Where(dllName => !IsSystemAssembly(_dllToPath[dllName]))
                 .ToList();
             return beforeSystemName.Any() ? beforeSystemName : usedTypeDlls;
         }
