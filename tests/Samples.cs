@@ -13,6 +13,16 @@ namespace Samples
     {
         public T Value;
         public List<Marker> Markers;
+
+        public class Entry
+        {
+        }
+    }
+
+    public class Notifier
+    {
+        public Callback OnMark;
+        public Marker Last;
     }
 
     public class Outer

@@ -45,12 +45,27 @@ namespace Prioritize.Tests
         }
 
         [Fact]
+        public void Run_DrawsNoEdgeToADelegateOfTheApplicationDll()
+        {
+            var dir = Directory.CreateTempSubdirectory().FullName;
+            var map = Path.Combine(dir, "map.json");
+            File.WriteAllText(map, "{}");
+
+            new Analysis(Tests, map, dir).Run();
+
+            var dot = File.ReadAllText(Path.Combine(dir, "dots", "Prioritize.Tests.dll.dot"));
+            Assert.Contains("\"Samples.Notifier\"\t->\"Samples.Marker(Prioritize.Tests)\"", dot);
+            Assert.DoesNotContain("Samples.Callback", dot);
+        }
+
+        [Fact]
         public void GetDeclaredTypes_NamesGenericsWithoutArityAndNestedTypesWithDots()
         {
             var types = DllUtils.GetDeclaredTypes(new Dictionary<string, string> { { "Tests", Tests } })["Tests"];
 
             Assert.Equal("Samples.Box`1", types.Single(type => type.Fqn == "Samples.Box").FullTypeName);
             Assert.Equal("Samples.Outer+Inner", types.Single(type => type.Fqn == "Samples.Outer.Inner").FullTypeName);
+            Assert.Equal("Samples.Box`1+Entry", types.Single(type => type.Fqn == "Samples.Box.Entry").FullTypeName);
         }
 
         [Fact]
@@ -73,6 +88,16 @@ namespace Prioritize.Tests
             Assert.Equal(new[] { "Samples.Marker", "System.Collections.Generic.List" }, usedTypes[box].Select(type => type.Fqn).OrderBy(name => name));
             Assert.Equal(new[] { callback }, delegates);
             Assert.DoesNotContain(callback, usedTypes.Keys);
+        }
+
+        [Fact]
+        public void AnalyzeDll_JoinsANestedTypeWithPlusAndATopLevelTypeWithADot()
+        {
+            var resolver = new UniversalAssemblyResolver(Tests, false, ".NETCoreApp,Version=v10.0");
+
+            var (usedTypes, _) = DllUtils.AnalyzeDll(Tests, resolver, new Dictionary<string, string>(), new[] { new TypeFqn("Samples.Outer", "Samples.Outer") });
+
+            Assert.Equal(new[] { "Samples.Outer", "Samples.Outer+Inner" }, usedTypes.Keys.Select(type => type.FullTypeName).OrderBy(name => name));
         }
     }
 }

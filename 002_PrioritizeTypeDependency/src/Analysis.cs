@@ -251,6 +251,7 @@ namespace PrioritizeTypeDependency
             (var updates, var updateDelegates) = DllUtils.AnalyzeDll(_appDll, resolver, typesToFullTypeName);
             UpdateVisitedAndQueue(queue, processed, updates, updateDelegates, _appDll);
             UpdateTypesDataStructures(updates, GetDllName(_appDll));
+            _delegateTypes.AddRange(updateDelegates);
 
             while (queue.Count > 0)
             {

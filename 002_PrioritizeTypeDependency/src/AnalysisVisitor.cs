@@ -441,12 +441,12 @@ namespace PrioritizeTypeDependency
         public void VisitTypeDeclaration(ICSharpCode.Decompiler.CSharp.Syntax.TypeDeclaration typeDeclaration)
         {
             bool oldInnerClass = InnerType;
-            // Set before the name is built, so a type's own full name uses "+" only when an
-            // enclosing type had already set this flag.
-            InnerType = true;
 
             var typeName = GetFqn(typeDeclaration.Name);
             var currentType = new TypeFqn(typeName, GetFullTypeName(typeDeclaration.Name));
+            // Set after the name is built, so a type's own full name uses "+" only when an
+            // enclosing type had already set this flag.
+            InnerType = true;
             // Registered before its children are visited, so an empty type still gets an entry.
             AddToTypesMap(currentType);
             var oldDeclaredType = _currentDeclaredType;
@@ -750,7 +750,7 @@ namespace PrioritizeTypeDependency
             _currentParameterTypes.AddRange(typeParameterNames);
             VisitChildren(methodDeclaration);
 
-            _currentParameterTypes.RemoveAll(item => typeParameterNames.Contains(item));
+            _currentParameterTypes.RemoveRange(_currentParameterTypes.Count - typeParameterNames.Count, typeParameterNames.Count);
         }
 
         public void VisitOperatorDeclaration(OperatorDeclaration operatorDeclaration)

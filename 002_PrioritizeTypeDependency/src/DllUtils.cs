@@ -12,6 +12,7 @@ namespace PrioritizeTypeDependency
     using System.IO;
     using System.Linq;
     using System.Reflection;
+    using System.Text.RegularExpressions;
 
     /// <summary>
     ///   Helper Class to deal with Dlls.
@@ -195,7 +196,8 @@ namespace PrioritizeTypeDependency
                 {
                     // Types holds only top-level types. Nested types are gathered separately
                     // below.
-                    var types = ModuleDefinition.ReadModule(dllPath).Types;
+                    using var module = ModuleDefinition.ReadModule(dllPath);
+                    var types = module.Types;
                     // The short name drops the generic arity, for example "Ns.List`1" gives
                     // "Ns.List", while the full name keeps it.
                     var currAssemblyTypes = types.Select(type => new TypeFqn(type.FullName.Split('`')[0], type.FullName));
@@ -229,7 +231,7 @@ namespace PrioritizeTypeDependency
         {
             return GetAllNested(typesInAssembly).Select(type => new TypeFqn(
                 ReplaceNestedSign(
-                    type.FullName.Split('`')[0], '.'),
+                    Regex.Replace(type.FullName, "`[0-9]+", ""), '.'),
                 ReplaceNestedSign(type.FullName, '+')));
         }
 
