@@ -31,7 +31,7 @@ namespace Prioritize.Tests
         }
 
         [Fact]
-        public void Run_PrefersTheDllOverSystemDllsDeclaringTheSameType()
+        public void Run_PrefersTheDllOverSystemDllsDeclaringTheSameType_AndDrawsNoEdgeToItsDelegates()
         {
             var dir = Directory.CreateTempSubdirectory().FullName;
             var map = Path.Combine(dir, "map.json");
@@ -42,18 +42,6 @@ namespace Prioritize.Tests
             var dot = File.ReadAllText(Path.Combine(dir, "dots", "Prioritize.Tests.dll.dot"));
             Assert.Contains("\"Samples.UsesSr\"\t->\"System.SR(Prioritize.Tests)\"", dot);
             Assert.DoesNotContain("->\"System.SR(System.", dot);
-        }
-
-        [Fact]
-        public void Run_DrawsNoEdgeToADelegateOfTheApplicationDll()
-        {
-            var dir = Directory.CreateTempSubdirectory().FullName;
-            var map = Path.Combine(dir, "map.json");
-            File.WriteAllText(map, "{}");
-
-            new Analysis(Tests, map, dir).Run();
-
-            var dot = File.ReadAllText(Path.Combine(dir, "dots", "Prioritize.Tests.dll.dot"));
             Assert.Contains("\"Samples.Notifier\"\t->\"Samples.Marker(Prioritize.Tests)\"", dot);
             Assert.DoesNotContain("Samples.Callback", dot);
         }
