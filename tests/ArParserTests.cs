@@ -78,6 +78,41 @@ namespace Prioritize.Tests
         }
 
         [Fact]
+        public void AnonymousMethod_ReturnsThroughAReturnVariableOfItsOwn()
+        {
+            var make = Method(Class("Samples.Anonymous"), "Make");
+            var anonymous = Assert.Single(make.Declarations);
+
+            var returned = Assert.IsType<ArIdentifier>(Assert.IsType<Return>(anonymous.Cfg.Last()).Expression);
+            Assert.Contains(anonymous.Cfg.OfType<ArAssignment>(), step => step.Lhs is ArIdentifier target && target.Name == returned.Name);
+            var makeReturned = Assert.IsType<ArIdentifier>(Assert.IsType<Return>(make.Cfg.Last()).Expression);
+            Assert.NotEqual(makeReturned.Name, returned.Name);
+        }
+
+        [Fact]
+        public void AssignedTemps_AreDeclaredInTheirMethod_OfNestedOperandsAndAnonymousMethodsToo()
+        {
+            var add = Method(Class("Samples.Sum"), "Add");
+            var anonymous = Assert.Single(Method(Class("Samples.Anonymous"), "Make").Declarations);
+
+            foreach (var method in new[] { add, anonymous })
+            {
+                var declared = method.VariableDeclarations.OfType<ArIdentifier>().Select(variable => variable.Name);
+                var assigned = method.Cfg.OfType<ArAssignment>().Select(step => step.Lhs).OfType<ArIdentifier>().Select(target => target.Name);
+                Assert.NotEmpty(assigned);
+                Assert.Empty(assigned.Except(declared));
+            }
+        }
+
+        [Fact]
+        public void ThisInitializer_CallsTheOtherConstructorWithItsArguments()
+        {
+            var constructors = Class("Samples.Chained").Declarations.Where(declaration => declaration.Name == "Samples.Chained");
+
+            Assert.Contains(constructors, constructor => constructor.Cfg.Select(Text).SequenceEqual(new[] { "Samples.Chained(Samples.Marker())" }));
+        }
+
+        [Fact]
         public void LocalFunction_IsNamedAfterItsContainerAndSitsUnderIt()
         {
             var container = Class("Samples.Container");

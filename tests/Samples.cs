@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 // Small classes compiled into the test assembly, as inputs for the decompiling tests.
@@ -68,6 +69,33 @@ namespace Samples
     public class UsesSr
     {
         public object Type = typeof(System.SR);
+    }
+
+    public class Anonymous
+    {
+        public Func<int, int> Make()
+        {
+            return delegate(int x) { return x + 1; };
+        }
+    }
+
+    public class Sum
+    {
+        public int Add(int a, int b, int c)
+        {
+            return a + b + c;
+        }
+    }
+
+    public class Chained
+    {
+        public Chained(Marker marker)
+        {
+        }
+
+        public Chained() : this(new Marker())
+        {
+        }
     }
 
     public class Container

@@ -103,6 +103,10 @@ namespace Prioritize
             // expression itself evaluates to an identifier that names it.
             var method = new ArMethod(methodName, methodParameters);
 
+            // The body's return statements go to a return variable of its own, as in
+            // VisitMethodDeclaration, and not to the enclosing method's.
+            var oldReturnVariable = _returnVariable;
+            _returnVariable = GetNewTempVar();
             VisitData visitedBody = new VisitData();
             anonymousMethodExpression.Body.AcceptVisitor(this, visitedBody); 
             method.Cfg.AddRange(visitedBody.Cfg);
@@ -110,6 +114,14 @@ namespace Prioritize
             // Bare literals and identifiers are dropped.
             method.Cfg.AddRange(visitedBody.Results.Where(NotLiteralOrIdentifier));
             method.Declarations.AddRange(visitedBody.Declarations);
+            method.VariableDeclarations.AddRange(visitedBody.VariableDeclarations);
+            if (anonymousMethodExpression.Body.Descendants.OfType<ReturnStatement>().Any(statement => !statement.Expression.IsNull))
+            {
+                var resultIdentifier = new ArIdentifier(_returnVariable);
+                method.VariableDeclarations.Add(resultIdentifier);
+                method.Cfg.Add(new Return(resultIdentifier));
+            }
+            _returnVariable = oldReturnVariable;
             
             data.Declarations.Add(method);
             data.Results.Add(new ArIdentifier(methodName));
@@ -201,10 +213,10 @@ namespace Prioritize
 
             data.VariableDeclarations.Add(idOperator);
 
-            // The operand Cfg is added directly instead of through Merge, so declarations and
-            // variable declarations from the operands are not passed up.
-            data.Cfg.AddRange(leftVisitData.Cfg);
-            data.Cfg.AddRange(rightVisitData.Cfg);
+            // The operands are merged, so their Cfg, declarations and variable declarations are
+            // passed up.
+            data.Merge(leftVisitData);
+            data.Merge(rightVisitData);
             AddAssignmentsToNonLiterals(data.Cfg, idOperator, leftVisitData.Results);
             AddAssignmentsToNonLiterals(data.Cfg, idOperator, rightVisitData.Results);
 
@@ -367,9 +379,10 @@ namespace Prioritize
                 arg.AcceptVisitor(this, argVisitData);
                 data.Merge(argVisitData);
 
-                // Only the first result of each argument is passed. Any extra results reach data
-                // only through Merge.
-                args.Add(argVisitData.Results.First());
+                // Only the first result of each argument is passed, and none for an argument without
+                // one, such as an interpolated string. Any extra results reach data only through
+                // Merge.
+                args.AddRange(argVisitData.Results.Take(1));
             }
 
             // When an out or ref argument is present, the call is already recorded in Cfg, and the
@@ -484,7 +497,7 @@ namespace Prioritize
                     arg.AcceptVisitor(this, argVisitData);
                     data.Merge(argVisitData);
             
-                    args.Add( argVisitData.Results.First());
+                    args.AddRange(argVisitData.Results.Take(1));
                 }
 
                 var methodInvocationNode = new MethodInvocation(memberExpressionForReferencedType, args);
@@ -1349,31 +1362,18 @@ namespace Prioritize
         }
 
         /// <summary>
-        /// Children are visited once into childrenVisitData. When the class has bases, the
-        /// arguments are visited a second time to build the argument list.
+        /// Each argument is visited once, and its first result is passed to the base or this call.
         /// </summary>
         public Null VisitConstructorInitializer(ConstructorInitializer constructorInitializer, VisitData data)
         {
-            var childrenVisitData = new VisitData();
-            var result = VisitChildren(constructorInitializer, childrenVisitData);
-            data.Merge(childrenVisitData);
-
             var args = new List<ArNode>();
-            if (_typeToBaseNameMap.ContainsKey(_currentNamespace))
+            foreach (var arg in constructorInitializer.Arguments)
             {
-                foreach (var arg in constructorInitializer.Arguments)
-                {
-                    var argVisitData = new VisitData();
-                    arg.AcceptVisitor(this, argVisitData);
-                    data.Merge(argVisitData);
+                var argVisitData = new VisitData();
+                arg.AcceptVisitor(this, argVisitData);
+                data.Merge(argVisitData);
 
-                    args.Add(argVisitData.Results.First());
-                }
-
-                // Clearing Results drops the results produced by the first child visit and by the
-                // argument visits. After this, only the invocation or out-argument temp is left as
-                // the result.
-                data.Results.Clear();
+                args.AddRange(argVisitData.Results.Take(1));
             }
 
             // ": base(...)" becomes a call to "base", and ": this(...)" becomes a call to the
@@ -1394,8 +1394,7 @@ namespace Prioritize
                 data.Results.Add(methodInvocationNode);
             }
            
-            // Returns the value from VisitChildren, which is always Null.Instance.
-            return result;
+            return Null.Instance;
         }
 
         public Null VisitDestructorDeclaration(DestructorDeclaration destructorDeclaration, VisitData data)
@@ -1524,7 +1523,8 @@ namespace Prioritize
         }
 
         /// <summary>
-        /// The return variable is declared only here, and only when a Return is actually emitted.
+        /// A declared method's return variable is declared only here, and only when a Return is
+        /// actually emitted.
         /// </summary>
         private void AddReturnStatement(ArMethod arMethod, bool isVoidReturnType)
         {
