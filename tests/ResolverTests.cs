@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using DotnetBaseResolver;
 using DotnetCoreResolver;
@@ -18,20 +17,13 @@ namespace Prioritize.Tests
         }
 
         [Fact]
-        public void ResolveTargetFramework_GivesNullForADllWithoutTheAttribute()
+        public void ResolveTargetFramework_GivesNullForADllWithoutTheAttributeOrWithAFrameworkMissingFromTheTable()
         {
             var path = Path.Combine(Directory.CreateTempSubdirectory().FullName, "Bare.dll");
             AssemblyDefinition.CreateAssembly(new AssemblyNameDefinition("Bare", new Version(1, 0)), "Bare", ModuleKind.Dll).Write(path);
 
             Assert.Null(new BaseResolver(path).ResolveTargetFramework());
-        }
-
-        [Fact]
-        public void ResolveTargetFramework_ThrowsForAFrameworkMissingFromTheTable()
-        {
-            var net10 = new BaseResolver(typeof(ResolverTests).Assembly.Location);
-
-            Assert.Throws<KeyNotFoundException>(() => net10.ResolveTargetFramework());
+            Assert.Null(new BaseResolver(typeof(ResolverTests).Assembly.Location).ResolveTargetFramework());
         }
     }
 }

@@ -60,10 +60,9 @@ namespace DotnetBaseResolver
 
         public string ResolveTargetFramework()
         {
-            // The module read here is discarded; the loop reads the file a second time.
-            ModuleDefinition.ReadModule(_inputFile);
-            
-            foreach (var attr in ModuleDefinition.ReadModule(_inputFile).GetCustomAttributes())
+            // The module is read once and disposed on return, so the file is not left open.
+            using (var module = ModuleDefinition.ReadModule(_inputFile))
+            foreach (var attr in module.GetCustomAttributes())
             {
                 // Matches on the short type name only, so any attribute class named
                 // TargetFrameworkAttribute counts, whatever its namespace. The first match wins.
@@ -72,10 +71,11 @@ namespace DotnetBaseResolver
                     // Takes the first constructor argument, the full framework name string; the
                     // profile, if present, is a named property and is not part of this value.
                     var targetFrameworkFullName = attr.ConstructorArguments.First().Value.ToString();
-                    // Throws KeyNotFoundException when the attribute names a framework missing
-                    // from the table; the key must match the attribute text exactly, e.g.
+                    // Gives null when the attribute names a framework missing from the table,
+                    // such as .NET 5 or later; the key must match the attribute text exactly, e.g.
                     // ".NETFramework,Version=v4.7.2" gives "net472".
-                    return _dotnetFrameworksDictionary[targetFrameworkFullName];
+                    _dotnetFrameworksDictionary.TryGetValue(targetFrameworkFullName, out var moniker);
+                    return moniker;
                 }
             }
 
