@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace PrioritizeTypeDependency
 {
-    // This class API is a node for the DotGraph class.
+    // This class API is a node for the DotGraph<T> class.
     public class DotNode<T>
     {
         public T Value;
