@@ -79,16 +79,16 @@ namespace PrioritizeTypeDependency
             var map = new Dictionary<string, string>();
             // Each type can be declared in several dlls; only the first dll of its set is written,
             // and types whose dll has no path in the map are left out.
-            var kvpToFirstSet = _dllNameToDeclaredTypes.GetAllSecondToFirst();
+            var typeToDllNames = _dllNameToDeclaredTypes.GetAllSecondToFirst();
 
-            foreach (var kvp in kvpToFirstSet)
+            foreach (var kvp in typeToDllNames)
             {
                 var type = kvp.Key;
-                var set = kvp.Value;
+                var dllNames = kvp.Value;
 
-                if (set.Any())
+                if (dllNames.Any())
                 {
-                    var dllPath = TryGetDllPath(set.First());
+                    var dllPath = TryGetDllPath(dllNames.First());
                     if (dllPath != null)
                     {
                         map.Add(type.ToString(), dllPath);
@@ -223,10 +223,10 @@ namespace PrioritizeTypeDependency
         {
             // Drops system dlls only when some non-system dll also declares the type; if every
             // candidate is a system dll, the list is returned unchanged so the edge is not lost.
-            var beforeSystemName = usedTypeDlls
+            var nonSystemDlls = usedTypeDlls
                 .Where(dllName => !IsSystemAssembly(_dllToPath[dllName]))
                 .ToList();
-            return beforeSystemName.Any() ? beforeSystemName : usedTypeDlls;
+            return nonSystemDlls.Any() ? nonSystemDlls : usedTypeDlls;
         }
 
         /// <summary>
@@ -340,9 +340,8 @@ namespace PrioritizeTypeDependency
              HashSet<TypeQueueElement> visitedTypeInAssembly,
              Dictionary<TypeFqn, HashSet<TypeFqn>> typesToUsedTypesInDll)
         {
-            // Despite the name, this iterates used types, not dlls.
-            var allDlls = typesToUsedTypesInDll.Values.SelectMany(t => t);
-            foreach (var type in allDlls)
+            var usedTypes = typesToUsedTypesInDll.Values.SelectMany(t => t);
+            foreach (var type in usedTypes)
             {
                 // Types with no known dll, or whose dll is a system assembly, are never queued,
                 // which keeps the walk inside the mapped libraries.
@@ -476,10 +475,10 @@ namespace PrioritizeTypeDependency
         /// </summary>
         private IAssemblyResolver GetAssemblyResolver()
         {
-            var targetFrameworkAttribute = Assembly.GetEntryAssembly()?.GetCustomAttribute<TargetFrameworkAttribute>()?.FrameworkName;
+            var targetFramework = Assembly.GetEntryAssembly()?.GetCustomAttribute<TargetFrameworkAttribute>()?.FrameworkName;
             // The entry assembly's target framework steers how the resolver picks framework
             // references; it is null when the attribute or entry assembly is missing.
-            var resolver = new UniversalAssemblyResolver(_appDll, false, targetFrameworkAttribute);
+            var resolver = new UniversalAssemblyResolver(_appDll, false, targetFramework);
 
             // Adds every mapped dll's directory so references can be found even when they sit
             // outside the analyzed dll's own folder.

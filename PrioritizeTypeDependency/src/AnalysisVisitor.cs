@@ -440,7 +440,7 @@ namespace PrioritizeTypeDependency
         /// </summary>
         public void VisitTypeDeclaration(ICSharpCode.Decompiler.CSharp.Syntax.TypeDeclaration typeDeclaration)
         {
-            bool oldInnerClass = InnerType;
+            bool oldInnerType = InnerType;
 
             var typeName = GetFqn(typeDeclaration.Name);
             var currentType = new TypeFqn(typeName, GetFullTypeName(typeDeclaration.Name));
@@ -467,7 +467,7 @@ namespace PrioritizeTypeDependency
 
             _currentDeclaredType = oldDeclaredType;
             _currentNamespace = oldCurrentNamespace;
-            InnerType = oldInnerClass;
+            InnerType = oldInnerType;
         }
 
         /// <summary>
@@ -862,12 +862,12 @@ namespace PrioritizeTypeDependency
         private string RemoveParamType(AstType type)
         {
             string output = type.ToString();
-            var childrens = type.Children.ToArray();
+            var children = type.Children.ToArray();
 
-            if (childrens.Length > 1)
+            if (children.Length > 1)
             {
-                var firstChild = childrens[0].ToString();
-                var lastChild = childrens[1].ToString();
+                var firstChild = children[0].ToString();
+                var secondChild = children[1].ToString();
 
                 // For a simple type the first child's text is used, which drops the type
                 // arguments.
@@ -875,11 +875,11 @@ namespace PrioritizeTypeDependency
                 {
                     output = firstChild;
                 }
-                else if (!String.IsNullOrEmpty(firstChild) && !String.IsNullOrEmpty(lastChild))
+                else if (!String.IsNullOrEmpty(firstChild) && !String.IsNullOrEmpty(secondChild))
                 {
                     // Otherwise the first two children are joined with a dot. Any further children
                     // are ignored.
-                    output = firstChild + "." + lastChild;
+                    output = firstChild + "." + secondChild;
                 }
 
             }
@@ -972,7 +972,7 @@ namespace PrioritizeTypeDependency
         }
         #endregion
 
-        #region caluses
+        #region clauses
 
         // when any given syntax element is null, it is replaced with a NullNode
         public void VisitNullNode(AstNode nullNode)

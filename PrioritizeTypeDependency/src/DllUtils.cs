@@ -134,18 +134,15 @@ namespace PrioritizeTypeDependency
         public static List<string> ExtendWithRuntimeAssemblies(Dictionary<string, string> dllToPath)
         {
             // Searches the runtime folder and every folder below it.
-            var pathsToReferencedEnumerator = GetAllDllPaths(GetRuntimeAssemblyPath());
-            var pathsToReferenced = pathsToReferencedEnumerator;
-            var pathsToReferencedCopy = new List<string> { };
-            pathsToReferencedCopy.AddRange(pathsToReferenced);
+            var pathsToReferenced = GetAllDllPaths(GetRuntimeAssemblyPath());
 
-            foreach (var dllPath in pathsToReferencedCopy)
+            foreach (var dllPath in pathsToReferenced)
             {
                 // The file name without its extension becomes the dictionary key, for example
                 // "System.Runtime.dll" gives "System.Runtime".
-                var directoryName = Path.GetFileNameWithoutExtension(dllPath);
+                var dllName = Path.GetFileNameWithoutExtension(dllPath);
 
-                if (directoryName == null)
+                if (dllName == null)
                 {
                     Console.WriteLine("Failed to get file name from " + dllPath);
                     continue;
@@ -154,14 +151,14 @@ namespace PrioritizeTypeDependency
                 // If the first collision gets suffix 0, "System.Runtime" becomes
                 // "System.Runtime0". Dictionary.Add throws ArgumentException on a key that is
                 // already present, so every key reaching the Add must be unused.
-                if (dllToPath.ContainsKey(directoryName))
+                if (dllToPath.ContainsKey(dllName))
                 {
                     // If dllToPath already contains dll with this name, it is most likely some dll project that we are not interested in.
                     // We need to make the referenced runtime dll unique otherwise our code would overwrite the existing one.
-                    directoryName += GetSerialUniqueIdentifier();
+                    dllName += GetSerialUniqueIdentifier();
                 }
 
-                dllToPath.Add(directoryName, dllPath);
+                dllToPath.Add(dllName, dllPath);
             }
 
             // Contains every runtime DLL path, including those whose dictionary key was suffixed.
@@ -314,15 +311,15 @@ namespace PrioritizeTypeDependency
         /// <param name="dllPath">Full path to a target dll.</param>
         /// <param name="assemblyResolver">AssemblyResolver used for resolving used dlls.</param>
         /// <param name="typeNameToFullTypeName">A dictionary for quickly finding a type's full type name.</param>
-        /// <returns>Tuple of dictionary of all type's full names to type names and list of used delegates.</returns>
-        public static (Dictionary<TypeFqn, HashSet<TypeFqn>> TypeToFullType, List<TypeFqn> Delegates) AnalyzeDll(string dllPath, ICSharpCode.Decompiler.Metadata.IAssemblyResolver assemblyResolver, Dictionary<string, string> typeNameToFullTypeName)
+        /// <returns>Tuple of dictionary of all types to the types they use and list of delegates.</returns>
+        public static (Dictionary<TypeFqn, HashSet<TypeFqn>> TypeToUsedTypes, List<TypeFqn> Delegates) AnalyzeDll(string dllPath, ICSharpCode.Decompiler.Metadata.IAssemblyResolver assemblyResolver, Dictionary<string, string> typeNameToFullTypeName)
         {
             var decompiler = new CSharpDecompiler(dllPath, assemblyResolver, DotGeneratorDecompilerSettings);
             var syntaxTree = decompiler.DecompileWholeModuleAsSingleFile();
             var analysisVisitor = new AnalysisVisitor(typeNameToFullTypeName);
             syntaxTree.AcceptVisitor(analysisVisitor);
 
-            return (TypeToFullType: analysisVisitor.TypeToUsedTypes, Delegates: analysisVisitor.DelegateTypes);
+            return (TypeToUsedTypes: analysisVisitor.TypeToUsedTypes, Delegates: analysisVisitor.DelegateTypes);
         }
 
         /// <summary>
@@ -335,14 +332,14 @@ namespace PrioritizeTypeDependency
         /// <param name="typeToAnalyzeName">Types to decompile and analyze.</param>
         /// <returns>Tuple of dictionary of type's full type names to other types they are using and a list of
         /// generic parameters that are of delegate type.</returns>
-        public static (Dictionary<TypeFqn, HashSet<TypeFqn>> TypeToFullType, List<TypeFqn> Delegates) AnalyzeDll(string dllPath, ICSharpCode.Decompiler.Metadata.IAssemblyResolver assemblyResolver, Dictionary<string, string> typeNameToFullTypeName, IEnumerable<TypeFqn> typeToAnalyzeName)
+        public static (Dictionary<TypeFqn, HashSet<TypeFqn>> TypeToUsedTypes, List<TypeFqn> Delegates) AnalyzeDll(string dllPath, ICSharpCode.Decompiler.Metadata.IAssemblyResolver assemblyResolver, Dictionary<string, string> typeNameToFullTypeName, IEnumerable<TypeFqn> typeToAnalyzeName)
         {
             var decompiler = new CSharpDecompiler(dllPath, assemblyResolver, DotGeneratorDecompilerSettings);
             var syntaxTree = TryDecompile(decompiler, typeToAnalyzeName);
             var analysisVisitor = new AnalysisVisitor(typeNameToFullTypeName);
             syntaxTree.AcceptVisitor(analysisVisitor);
 
-            return (TypeToFullType: analysisVisitor.TypeToUsedTypes, Delegates: analysisVisitor.DelegateTypes);
+            return (TypeToUsedTypes: analysisVisitor.TypeToUsedTypes, Delegates: analysisVisitor.DelegateTypes);
         }
 
         /// <summary>
