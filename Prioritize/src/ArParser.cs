@@ -85,11 +85,11 @@ namespace Prioritize
             // The type-name pass has to run over the whole tree before the ar visit, so ArVisitor
             // receives every type name up front.
             ast.AcceptVisitor(typeNamesVisitor);
-            var typeNamesByFile = typeNamesVisitor.GetTypeNames();
+            var typeNames = typeNamesVisitor.GetTypeNames();
             
             // Gets the raw input path and the imported declarations; the output file name comes
             // separately from GetInputFileName.
-            var arVisitor = new ArVisitor(_inputFile, dependencies, _printUnimplementedWarning, typeNamesByFile);
+            var arVisitor = new ArVisitor(_inputFile, dependencies, _printUnimplementedWarning, typeNames);
             var visitResult = new VisitData();
             ast.AcceptVisitor(arVisitor, visitResult);
                 

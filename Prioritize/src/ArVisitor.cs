@@ -410,7 +410,7 @@ namespace Prioritize
             // The query is lazy, so it is evaluated twice: once by Any and once by the foreach.
             // Argument text is taken with ToString, so a member access such as "this.x" becomes an
             // identifier holding that whole text.
-            var outArgs = arguments.Where(arg => arg is DirectionExpression && IsOutArgument((DirectionExpression) arg)).Select(arg => new ArIdentifier(((DirectionExpression) arg).Expression.ToString()));
+            var outArgs = arguments.OfType<DirectionExpression>().Where(IsOutArgument).Select(arg => new ArIdentifier(arg.Expression.ToString()));
 
             if (outArgs.Any())
             {
@@ -524,26 +524,26 @@ namespace Prioritize
         private string RemoveParamType(AstType type)
         {
             string typeName = type.ToString();
-            var typeNodes = type.Children.ToArray();
+            var children = type.Children.ToArray();
 
-            if (typeNodes.Length > 1)
+            if (children.Length > 1)
             {
-                var typeNode = typeNodes[0];
+                var firstChild = children[0];
 
                 // The first child is reduced recursively when it is itself a type, so nested
                 // generics also lose their arguments.
-                var extractedTypeFromReference =
-                    typeNode is AstType ? RemoveParamType((AstType) typeNode) : typeNode.ToString();
-                string extractedTypeToReference = typeNodes[1].ToString();
+                var firstChildName =
+                    firstChild is AstType firstChildType ? RemoveParamType(firstChildType) : firstChild.ToString();
+                string secondChildName = children[1].ToString();
 
-                if (type is SimpleType && !string.IsNullOrEmpty(extractedTypeFromReference))
+                if (type is SimpleType && !string.IsNullOrEmpty(firstChildName))
                 {
-                    typeName = extractedTypeFromReference;
+                    typeName = firstChildName;
                 }
-                else if (!string.IsNullOrEmpty(extractedTypeFromReference) &&
-                         !string.IsNullOrEmpty(extractedTypeToReference))
+                else if (!string.IsNullOrEmpty(firstChildName) &&
+                         !string.IsNullOrEmpty(secondChildName))
                 {
-                    typeName = extractedTypeFromReference + "." + extractedTypeToReference;
+                    typeName = firstChildName + "." + secondChildName;
                 }
             }
 
@@ -858,7 +858,7 @@ namespace Prioritize
             VisitChildren(typeDeclaration, typeVisitData);
             // Declarations whose name matches a recorded local function are split out here, so
             // they can be attached to their container method instead of to the class.
-            var (localDeclarations, nonLocalDeclarations) = GetLocalAndNoneLocalDeclarations(typeVisitData);
+            var (localDeclarations, nonLocalDeclarations) = GetLocalAndNonLocalDeclarations(typeVisitData);
             typeNode.Declarations.AddRange(nonLocalDeclarations);
             // This has to run after the non-local declarations are added.
             // AddDeclarationToCallerMethods searches those declarations for the container method
@@ -866,7 +866,7 @@ namespace Prioritize
             AddLocalMethodsDeclarationsToNonLocal(localDeclarations, nonLocalDeclarations, typeVisitData.InternalFunction, typeNode);
             typeNode.VariableDeclarations.AddRange(typeVisitData.VariableDeclarations);
             
-            // HasConstructor and findAllConstructors identify constructors as declarations whose
+            // HasConstructor and FindAllConstructors identify constructors as declarations whose
             // name equals the class name. This works because constructors are named with
             // _currentNamespace.
             if (!HasConstructor(typeNode))
@@ -880,7 +880,7 @@ namespace Prioritize
                 typeNode.Declarations.Add(constructor);
             }
 
-            foreach (var constructor in findAllConstructors(typeNode))
+            foreach (var constructor in FindAllConstructors(typeNode))
             {
                 constructor.Cfg.AddRange(typeVisitData.Cfg); //The assignments for variable initializers are added to all constructors because it is not possible to determine
                 //which constructor is the correct for a given object. 
@@ -903,14 +903,13 @@ namespace Prioritize
             foreach (var localMethod in localDecl)
             {
                 var localFunction = internalFunctions
-                    .Where(LocalMethodName => LocalMethodName.FullyQualifiedName.Equals(localMethod.Name))
+                    .Where(localMethodName => localMethodName.FullyQualifiedName.Equals(localMethod.Name))
                     .FirstOrDefault();
 
                 if (localFunction != null)
                 {
                     var outMethod = localFunction.OutMethod;
-                    var newMethodName = localFunction.FullyQualifiedName;
-                    localMethod.Name = newMethodName;
+                    localMethod.Name = localFunction.FullyQualifiedName;
                     AddDeclarationToCallerMethods(nonLocalDecl, typeNode, outMethod, localMethod);
                 }
             }
@@ -920,12 +919,11 @@ namespace Prioritize
         {
             // The container is found by comparing the stored container name with declaration
             // names.
-            var callerMethodMaybe = nonLocalDecl
-                .Where(decl => decl.Name.Equals(outMethod))
-                .Select(decl => (ArMethod)decl);
-            if(callerMethodMaybe.Any())
+            var callerMethods = nonLocalDecl
+                .Where(decl => decl.Name.Equals(outMethod));
+            if(callerMethods.Any())
             {
-                foreach (var callerMethod in callerMethodMaybe)
+                foreach (var callerMethod in callerMethods)
                 {
                     callerMethod.Declarations.Add(localMethod);
                 }
@@ -937,7 +935,7 @@ namespace Prioritize
             }
         }
 
-        private (IEnumerable<ArType> localDeclarations, IEnumerable<ArType> nonLocalDeclarations) GetLocalAndNoneLocalDeclarations(VisitData data)
+        private (IEnumerable<ArType> localDeclarations, IEnumerable<ArType> nonLocalDeclarations) GetLocalAndNonLocalDeclarations(VisitData data)
         {
             var localDeclarations = data.Declarations.Where(decl => data.InternalFunction
                     .Any(localMethodName => localMethodName.FullyQualifiedName.Equals(decl.Name)));
@@ -965,7 +963,7 @@ namespace Prioritize
             }
         }
 
-        private List<ArType> findAllConstructors(ArClass arClass)
+        private List<ArType> FindAllConstructors(ArClass arClass)
         {
             return arClass.Declarations.FindAll(declaration => declaration.Name.Equals(arClass.Name));
         }
@@ -977,11 +975,10 @@ namespace Prioritize
                 ThisKeyword
             };
 
-            var constructor = new ArMethod(_currentNamespace, parameters)
+            return new ArMethod(_currentNamespace, parameters)
             {
                 VariableDeclarations = { new ArIdentifier(ThisKeyword) }
             };
-            return constructor;
         }
 
         private static bool HasConstructor(ArType typeNode)
@@ -1304,7 +1301,7 @@ namespace Prioritize
             parameters.AddRange(constructorDeclaration.Parameters.Select(param=> param.Name));
            
             // The constructor is named by the enclosing type's full name, which is how
-            // findAllConstructors later finds it.
+            // FindAllConstructors later finds it.
             ArMethod arMethod = new ArMethod(_currentNamespace, parameters);
             arMethod.VariableDeclarations.AddRange(parameters.Select(param => new ArIdentifier(param)));
             
@@ -1552,8 +1549,8 @@ namespace Prioritize
             // method under its container.
             if (ParseLocalFunctionName(methodName, out var containerMethod, out var functionName))
             {
-                var parentFullyQualifiedName = containerMethod + "." + functionName;
-                var localMethodName = new VisitData.LocalMethodName(containerMethod, functionName, parentFullyQualifiedName);
+                var fullyQualifiedName = containerMethod + "." + functionName;
+                var localMethodName = new VisitData.LocalMethodName(containerMethod, functionName, fullyQualifiedName);
                 methodNameResult = localMethodName.FullyQualifiedName;
                 data.InternalFunction.Add(localMethodName);
             }

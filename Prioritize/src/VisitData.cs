@@ -23,11 +23,11 @@ namespace Prioritize
             /// </summary>
             public string FullyQualifiedName;
 
-            public LocalMethodName(string outMethod, string localMethodName, string result)
+            public LocalMethodName(string outMethod, string localMethodName, string fullyQualifiedName)
             {
                 LocalMethod = localMethodName;
                 OutMethod = outMethod;
-                FullyQualifiedName = result;
+                FullyQualifiedName = fullyQualifiedName;
             }
         }
         

@@ -12,7 +12,7 @@ namespace Prioritize.ARNodes
             : base(TypeNames.MethodType, name)
         {
             Parameters = parameters;
-            isStatic = isStaticMethod;
+            IsStatic = isStaticMethod;
         }
 
         [JsonProperty(PropertyName = "parameters")]
@@ -22,6 +22,6 @@ namespace Prioritize.ARNodes
         /// Serialized as "isStatic" in camel case, unlike the snake_case keys on other nodes.
         /// </summary>
         [JsonProperty(PropertyName = "isStatic")]
-        public bool isStatic { get; }
+        public bool IsStatic { get; }
     }
 }

@@ -8,20 +8,17 @@ namespace Prioritize.ARNodes
     /// </summary>
     public class Import : ArNode
     {
-        /// <summary>
-        /// The property is named Filename but serializes under the "filepath" key.
-        /// </summary>
         [JsonProperty(PropertyName = "filepath")]
-        public string Filename { get; }
+        public string Filepath { get; }
         /// <summary>
         /// Private, yet still written to JSON because it carries JsonProperty.
         /// </summary>
         [JsonProperty(PropertyName = "name")]
         private string Name { get; }
 
-        public Import(string name, string filename) : base(TypeNames.ImportType)
+        public Import(string name, string filepath) : base(TypeNames.ImportType)
         {
-            Filename = filename;
+            Filepath = filepath;
             Name = name;
         }
 
