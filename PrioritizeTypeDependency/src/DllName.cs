@@ -17,11 +17,11 @@ namespace PrioritizeTypeDependency
         /// </summary>
         public override bool Equals(object obj)
         {
-            if(!(obj is DllName))
+            if(!(obj is DllName other))
             {
                 return false;
             }
-            return this.Value.Equals(((DllName) obj).Value);
+            return this.Value.Equals(other.Value);
         }
 
         public override int GetHashCode() => this.Value.GetHashCode();
